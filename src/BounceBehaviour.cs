@@ -1,0 +1,85 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Networking;
+using RoR2.Projectile;
+using RoR2.Networking;
+using RoR2;
+using RoR2.Mecanim;
+namespace Bomber
+{
+    class BounceBehaviour : MonoBehaviour
+    {
+        private SphereSearch sphereSearch = new SphereSearch();
+        private GameObject owner;
+        private CharacterBody body;
+        private float force = 12000f;
+        private float radius = 12f;
+
+        /// <summary>
+        /// Owner and body stay null if the projectile has no controller or no owner.
+        /// </summary>
+        void Start()
+        {
+            ProjectileController projectileController = base.GetComponent<ProjectileController>();
+            bool flag6 = projectileController;
+            if (flag6)
+            {
+                bool flag7 = projectileController.owner;
+                if (flag7)
+                {
+                    owner = projectileController.owner;
+                    body = owner.GetComponent<CharacterBody>();
+                }
+            }
+        }
+        /// <summary>
+        /// The push and damage run when the component is disabled, which happens as the bomb is
+        /// removed. The search is centred on its last position.
+        /// </summary>
+        private void OnDisable()
+        {
+            this.sphereSearch = new SphereSearch();
+            this.sphereSearch.origin = base.transform.position;
+            this.sphereSearch.radius = this.radius;
+            this.sphereSearch.mask = LayerIndex.entityPrecise.mask;
+            this.sphereSearch.origin = base.transform.position;
+            HurtBox[] arr = this.sphereSearch.RefreshCandidates().FilterCandidatesByDistinctHurtBoxEntities().OrderCandidatesByDistance().FilterCandidatesByDistinctHurtBoxEntities().GetHurtBoxes();
+            for (int i = 0; i < arr.Length; i++)
+            {
+                bool flag4 = arr[i] && arr[i].healthComponent && arr[i].healthComponent.body && arr[i].healthComponent.body.characterMotor;
+                if (flag4)
+                {
+                   // The push points from the bomb to each body's core, so bodies are thrown
+                   // outward at a fixed force of 12000, whatever their distance within the 12 unit
+                   // radius.
+                   arr[i].healthComponent.body.characterMotor.ApplyForce((arr[i].healthComponent.body.corePosition - base.transform.position).normalized * this.force, true, false);
+                    // Bodies named DragonBomberBody are damaged even on the player team. Every
+                    // other non-player-team body is also damaged. Other player bodies are only
+                    // pushed.
+                    if (arr[i].healthComponent.body.name.Contains("DragonBomberBody") || arr[i].healthComponent.body.teamComponent.teamIndex != TeamIndex.Player)
+                    {
+                        bool flag5 = !NetworkServer.active;
+                        if (flag5)
+                        {
+                            return;
+                        }
+                        // Damage is four times the owner's damage stat. An owner with 12 damage
+                        // deals 48. A proc coefficient of 0 keeps on-hit item effects from
+                        // triggering.
+                        DamageInfo damageInfo = new DamageInfo
+                        {
+                            attacker = this.owner,
+                            damage = this.body.damage * 4f,
+                            damageColorIndex = (DamageColorIndex)10,
+                            damageType = (DamageType)131072,
+                            inflictor = this.owner,
+                           position = arr[i].healthComponent.body.corePosition - base.transform.position,
+                            procCoefficient = 0f
+                        };
+                        arr[i].healthComponent.TakeDamage(damageInfo);
+                    }
+                }
+            }
+        }
+    }
+}

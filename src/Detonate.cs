@@ -1,0 +1,95 @@
+using EntityStates;
+using RoR2;
+using System;
+using UnityEngine;
+
+namespace Bomber
+{
+    internal class Detonate : BaseSkillState
+    {
+        public float baseDuration = 0.1f;
+
+        private float duration;
+        private Animator animator;
+
+        public override void OnEnter()
+        {
+            base.OnEnter();
+            this.animator = base.GetModelAnimator();
+            // Attack speed shortens the state. At 2.0 attack speed it lasts 0.1 / 2 = 0.05 s.
+            this.duration = this.baseDuration / this.attackSpeedStat;
+            ChildLocator component = this.animator.GetComponent<ChildLocator>();
+
+            Inventory inventory = base.characterBody.inventory;
+            StickyBombController component2 = base.gameObject.GetComponent<StickyBombController>();
+
+            if (inventory && component2)
+            {
+                // With no bombs out, nothing happens and the state only waits out its duration.
+                if (component2.BombCount() > 0f)
+                {
+                   // Each stack of this item adds 10% damage. For example, 3 stacks give a 1.3
+                   // multiplier.
+                   int Stocks = inventory.GetItemCount(RoR2Content.Items.SecondarySkillMagazine);
+                     if (Stocks > 0)
+                    {
+                        component2.DetonateIncreasedDamage(1f + 0.1f * Stocks, base.characterBody.level);
+                        Transform _muzzleCenter = component.FindChild("jetMuzzleC");
+                        Transform _muzzleRight = component.FindChild("jetMuzzleR");
+                        Transform _muzzleLeft = component.FindChild("jetMuzzleL");
+                        SpawnEffect(_muzzleCenter, _muzzleRight, _muzzleLeft);
+                    }
+                    else
+                    {
+                        AkSoundEngine.PostEvent(Sounds.Detonate, this.characterBody.gameObject);
+                        component2.Detonate(base.characterBody.level);
+                        Transform _muzzleCenter = component.FindChild("jetMuzzleC");
+                        Transform _muzzleRight = component.FindChild("jetMuzzleR");
+                        Transform _muzzleLeft = component.FindChild("jetMuzzleL");
+                        SpawnEffect(_muzzleCenter, _muzzleRight, _muzzleLeft);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The effect spawns only when all three muzzles are found. Each copy is parented to its
+        /// muzzle, so it follows the model.
+        /// </summary>
+        private void SpawnEffect(Transform t1, Transform t2, Transform t3)
+        {
+            Transform muzzleRight = t1;
+            Transform muzzleLeft = t2;
+            Transform muzzleCenter = t3;
+
+            if(muzzleRight != null && muzzleLeft != null && muzzleCenter != null)
+            {
+                UnityEngine.Object.Instantiate<GameObject>(Prefabs.DetonateEffect, muzzleRight);
+                UnityEngine.Object.Instantiate<GameObject>(Prefabs.DetonateEffect, muzzleLeft);
+                UnityEngine.Object.Instantiate<GameObject>(Prefabs.DetonateEffect, muzzleCenter);
+            }
+        }
+
+        public override void FixedUpdate()
+        {
+            base.FixedUpdate();
+            // Only the authority moves the machine back to main, so clients do not switch states
+            // on their own.
+            if (base.fixedAge >= this.duration && base.isAuthority)
+            {
+                this.outer.SetNextStateToMain();
+            }
+        }
+
+        public override void OnExit()
+        {
+            base.OnExit();
+        }
+
+
+        public override InterruptPriority GetMinimumInterruptPriority()
+        {
+            return InterruptPriority.PrioritySkill;
+        }
+    }
+}
