@@ -85,7 +85,7 @@ namespace Example
             foreach (UnlockableDef def in UnlockableCatalog.unlockableDefs) w.WriteLine($"Unlockable: {def.cachedName}: {def.getHowToUnlockString()}");
             foreach (GameObject master in ContentAddition.masters) w.WriteLine($"Master: {master.name} spawns {master.GetComponent<CharacterMaster>().bodyPrefab.name}");
             w.WriteLine($"States: {string.Join(", ", ContentAddition.entityStates.Select(t => t.Name))}");
-            w.Write($"Hooks: {(emotes ? "emote support on" : "emote support off")}");
+            w.Write($"Emote armature: {Bomber.Bomber.characterPrefab.GetComponentInChildren<BoneMapper>(true)?.name ?? "none"}");
             return w.ToString();
         }
 
@@ -230,15 +230,16 @@ namespace Example
             string.Join(", ", body.modelLocator.modelTransform.GetComponentsInChildren<SkinnedMeshRenderer>(true).Where(r => r.gameObject.name != "Hurtbox")
                 .Select(r => $"{r.gameObject.name} mesh {r.sharedMesh?.name} material {r.sharedMaterial?.GetTexture("_MainTex")?.name ?? r.sharedMaterial?.name}{(r.gameObject.activeSelf ? "" : " (hidden)")}"));
 
-        static string Body(CharacterBody body)
+        static string Body(CharacterBody body, bool skillsShown)
         {
             HealthComponent health = body.healthComponent;
             string machines = string.Join(" ", body.GetComponents<EntityStateMachine>().Select(m => $"{m.customName}={m.state?.GetType().Name}"));
             SkillLocator s = body.skillLocator;
             string skills = string.Join(" ", new[] { ("primary", s.primary), ("secondary", s.secondary), ("utility", s.utility), ("special", s.special) }
-                .Select(p => $"{p.Item1}={p.Item2.skillDef?.activationState.stateType?.Name}:{p.Item2.stock}"));
+                .Select(p => $"{p.Item1}={p.Item2.skillDef?.activationState.stateType?.Name}({p.Item2.skillDef?.icon?.name}):{p.Item2.stock}"));
             string buffs = string.Join(",", body.activeBuffs.Select(b => $"{b.buff.name}({b.timer:0.0}s)"));
-            return $"{health.health:0.#}/{health.fullHealth:0.#} at {body.transform.position} [{machines}] [{skills}] buffs:{(buffs == "" ? "none" : buffs)} flags:{body.bodyFlags} speed:{body.moveSpeed:0.##}";
+            Transform wheel = body.modelLocator.modelTransform.GetComponent<ChildLocator>().FindChild("wheelbone");
+            return $"{health.health:0.#}/{health.fullHealth:0.#} at {body.transform.position} [{machines}]{(skillsShown ? $" [{skills}]" : "")} buffs:{(buffs == "" ? "none" : buffs)} flags:{body.bodyFlags} speed:{body.moveSpeed:0.##} wheel:{wheel.localRotation}";
         }
 
         static IEnumerable<T> Since<T>(List<T> list, ref int seen)
@@ -271,7 +272,7 @@ namespace Example
             string effects = string.Join(",", Since(EffectManager.spawned, ref effectsSeen));
             string stuns = string.Join(",", Since(SetStateOnHurt.stuns, ref stunsSeen).Select(s => $"{(s.target == enemy.gameObject ? "enemy" : s.target == player.gameObject ? "player" : s.target.name)} {s.duration}s"));
             string unlocks = string.Join(",", Since(AchievementManager.unlocked, ref unlocksSeen));
-            return $"t={Time.time:0.00} | player {Body(player)} hits:{Hits(player)} | enemy {Body(enemy)} hits:{Hits(enemy)} | bombs:{bombs} | crosshair:{(crosshair ? crosshair.name : "none")} pips:{pips} | equipment:{(equipment ? equipment.name : "none")} stock:{slot.stock} | sounds:{sounds} | effects:{effects} | stuns:{stuns} | unlocks:{unlocks}";
+            return $"t={Time.time:0.00} | player {Body(player, true)} hits:{Hits(player)} | enemy {Body(enemy, false)} hits:{Hits(enemy)} | bombs:{bombs} | crosshair:{(crosshair ? crosshair.name : "none")} pips:{pips} | equipment:{(equipment ? equipment.name : "none")} stock:{slot.stock} | sounds:{sounds} | effects:{effects} | stuns:{stuns} | unlocks:{unlocks}";
         }
     }
 }

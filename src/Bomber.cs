@@ -87,6 +87,7 @@ namespace Bomber
 
             if (ModCompat.EmoteAPIEnabled)
             {
+                ModCompat.AddEmoteSupport();
             }
         }
 

@@ -96,9 +96,11 @@ namespace RoR2.Projectile
                     if (touching.Contains(c)) continue;
                     var impact = new ProjectileImpactInfo { collider = c, estimatedPointOfImpact = closest, estimatedImpactNormal = (p - closest).normalized };
                     if (impact.estimatedImpactNormal == Vector3.zero) impact.estimatedImpactNormal = Vector3.up;
+                    transform.position = p;
                     foreach (IProjectileImpactBehavior behaviour in GetComponents<IProjectileImpactBehavior>())
                         if (((Behaviour)behaviour).enabled && this) behaviour.OnProjectileImpact(impact);
-                    if (GetComponent<ProjectileStickOnImpact>()?.stuck == true) p = to = transform.position;
+                    if (GetComponent<ProjectileStickOnImpact>()?.stuck == true) to = p;
+                    else transform.position = to;
                 }
             }
             touching.Clear();
