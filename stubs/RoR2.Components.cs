@@ -46,7 +46,7 @@ namespace RoR2
         public bool autoPopulateLightInfos;
         public int invisibilityCount;
         public List<TemporaryOverlay> temporaryOverlays;
-        private SkinnedMeshRenderer mainSkinnedMeshRenderer;
+        [SerializeField] private SkinnedMeshRenderer mainSkinnedMeshRenderer;
 
         /// <summary>Puts each renderer's default material on it.</summary>
         internal void UpdateMaterials()

@@ -470,8 +470,9 @@ namespace UnityEngine
         {
             if (o is GameObject go)
             {
-                foreach (GameObject g in go.Walk(true).Reverse().ToArray())
-                    foreach (Component c in g.components.ToArray()) Retire(c);
+                Component[] all = go.Walk(true).Reverse().SelectMany(g => g.components).ToArray();
+                foreach (Behaviour b in all.OfType<Behaviour>()) Disable(b);
+                foreach (Component c in all) Retire(c);
                 foreach (GameObject g in go.Walk(true).ToArray()) g.destroyed = true;
                 Transform t = go.transform;
                 if (t.parent_ != null) t.parent_.children.Remove(t);
@@ -486,22 +487,29 @@ namespace UnityEngine
             o.destroyed = true;
         }
 
+        static void Disable(Behaviour b)
+        {
+            if (!b.running) return;
+            b.running = false;
+            running.Remove(b);
+            Call(b, "OnDisable");
+        }
+
         static void Retire(Component c)
         {
-            if (c is Behaviour b && b.running)
+            if (c is Behaviour b)
             {
-                b.running = false;
-                running.Remove(b);
-                Call(b, "OnDisable");
+                Disable(b);
+                if (b.awoken) Call(b, "OnDestroy");
             }
-            if (c is Behaviour b2 && b2.awoken) Call(b2, "OnDestroy");
             c.destroyed = true;
         }
 
         /// <summary>
-        /// Copies a hierarchy: every component's fields are copied, references into the original
-        /// hierarchy are pointed at the copy, references to anything else stay, and serialized list
-        /// and array fields that were null get an empty value.
+        /// Copies a hierarchy: each component is made anew and its serialized fields (public or
+        /// [SerializeField]) are copied, references into the original hierarchy are pointed at the
+        /// copy, references to anything else stay, and serialized list and array fields that were
+        /// null get an empty value.
         /// </summary>
         internal static GameObject Clone(GameObject original, Transform parent, bool keepName, Vector3? position, Quaternion? rotation)
         {
@@ -529,7 +537,7 @@ namespace UnityEngine
             map[original.transform] = t;
             foreach (Component c in original.components.Skip(1).Where(c => !c.destroyed))
             {
-                var cc = (Component)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(c.GetType());
+                var cc = (Component)Activator.CreateInstance(c.GetType(), true);
                 cc.gameObject = go;
                 go.components.Add(cc);
                 map[c] = cc;
@@ -548,6 +556,7 @@ namespace UnityEngine
             for (Type type = from.GetType(); type != typeof(Component); type = type.BaseType)
                 foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
+                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null && f.Name != "enabled_") continue;
                     object value = f.GetValue(from);
                     if (value == null && f.IsPublic && (f.FieldType.IsArray || IsList(f.FieldType)))
                         value = f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType);
