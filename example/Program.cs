@@ -11,6 +11,7 @@ namespace Example
             bool emotes = args.Contains("--emotes");
             Host host = Host.Load(emotes, Console.Out);
             host.StartGame();
+            Console.WriteLine($"Spawned: player {host.player.name} on team {host.player.teamComponent.teamIndex}, enemy {host.enemy.name} from {host.enemyMaster.name} on team {host.enemy.teamComponent.teamIndex}");
             Console.WriteLine(host.Status());
             foreach (string action in args.Where(a => a != "--emotes"))
             {

@@ -69,10 +69,7 @@ namespace EntityStates
     public class BaseState : EntityState
     {
         public float attackSpeedStat => characterBody ? characterBody.attackSpeed : 1f;
-        public float damageStat => characterBody ? characterBody.damage : 0f;
-        public float critStat => characterBody ? characterBody.crit : 0f;
-        public float moveSpeedStat => characterBody ? characterBody.moveSpeed : 0f;
-        public bool RollCrit() => characterBody ? characterBody.RollCrit() : Util.CheckRoll(critStat);
+        public bool RollCrit() => characterBody && characterBody.RollCrit();
     }
 
     public class BaseSkillState : BaseState

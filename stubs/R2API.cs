@@ -117,7 +117,7 @@ namespace R2API
     {
         public class StatHookEventArgs
         {
-            public float moveSpeedMultAdd, damageMultAdd, baseDamageAdd, attackSpeedMultAdd, armorAdd;
+            public float moveSpeedMultAdd;
         }
 
         public delegate void StatHookEventHandler(CharacterBody sender, StatHookEventArgs args);
@@ -134,18 +134,7 @@ namespace R2API
     public class CustomEquipment
     {
         public EquipmentDef EquipmentDef;
-        public ItemDisplayRuleDict ItemDisplayRules;
-        public CustomEquipment(EquipmentDef equipmentDef, ItemDisplayRule[] itemDisplayRules)
-        {
-            EquipmentDef = equipmentDef;
-            ItemDisplayRules = new ItemDisplayRuleDict(itemDisplayRules);
-        }
-    }
-
-    public class ItemDisplayRuleDict
-    {
-        public ItemDisplayRule[] DefaultRules;
-        public ItemDisplayRuleDict(ItemDisplayRule[] rules) { DefaultRules = rules; }
+        public CustomEquipment(EquipmentDef equipmentDef, ItemDisplayRule[] itemDisplayRules) { EquipmentDef = equipmentDef; }
     }
 
     public static class ItemAPI

@@ -26,7 +26,7 @@ namespace RoR2
     public class DamageInfo
     {
         public float damage, procCoefficient = 1f;
-        public bool crit, rejected;
+        public bool crit;
         public GameObject attacker, inflictor;
         public Vector3 position, force;
         public DamageType damageType;
@@ -82,7 +82,7 @@ namespace RoR2
         public BodyIndex bodyIndex = BodyIndex.None;
 
         public float level = 1f;
-        public float maxHealth, regen, moveSpeed, acceleration, damage, attackSpeed, crit, armor;
+        public float maxHealth, moveSpeed, damage, attackSpeed, crit, armor;
         public bool isSprinting;
         public CharacterMaster master;
         int[] buffs = new int[0];
@@ -102,9 +102,7 @@ namespace RoR2
         public bool isPlayerControlled => master && master.GetComponent<PlayerCharacterMasterController>();
         public bool isFlying => !characterMotor || characterMotor.isFlying;
         public Vector3 corePosition => transform.position;
-        public Vector3 footPosition => transform.position + Vector3.down * 0.95f;
         public Vector3 aimOrigin => aimOriginTransform ? aimOriginTransform.position : transform.position;
-        public bool outOfCombat => true;
 
         void Awake()
         {
@@ -124,12 +122,10 @@ namespace RoR2
             float levelBonus = level - 1f;
             RecalculateStatsAPI.StatHookEventArgs args = RecalculateStatsAPI.Raise(this);
             maxHealth = baseMaxHealth + levelMaxHealth * levelBonus;
-            regen = baseRegen + levelRegen * levelBonus;
-            damage = (baseDamage + levelDamage * levelBonus + args.baseDamageAdd) * (1f + args.damageMultAdd);
-            attackSpeed = (baseAttackSpeed + levelAttackSpeed * levelBonus) * (1f + args.attackSpeedMultAdd);
+            damage = baseDamage + levelDamage * levelBonus;
+            attackSpeed = baseAttackSpeed + levelAttackSpeed * levelBonus;
             crit = baseCrit + levelCrit * levelBonus;
-            armor = baseArmor + levelArmor * levelBonus + args.armorAdd;
-            acceleration = baseAcceleration;
+            armor = baseArmor + levelArmor * levelBonus;
             moveSpeed = (baseMoveSpeed + levelMoveSpeed * levelBonus) * (1f + args.moveSpeedMultAdd) * (isSprinting ? sprintingSpeedMultiplier : 1f);
         }
 
@@ -138,8 +134,7 @@ namespace RoR2
         public void SetAimTimer(float duration) => aimTimer = duration;
 
         public int GetBuffCount(BuffIndex buffIndex) => (int)buffIndex >= 0 && (int)buffIndex < buffs.Length ? buffs[(int)buffIndex] : 0;
-        public bool HasBuff(BuffIndex buffIndex) => GetBuffCount(buffIndex) > 0;
-        public bool HasBuff(BuffDef buffDef) => buffDef && HasBuff(buffDef.buffIndex);
+        public bool HasBuff(BuffDef buffDef) => buffDef && GetBuffCount(buffDef.buffIndex) > 0;
 
         public void AddBuff(BuffIndex buffIndex)
         {
@@ -221,7 +216,7 @@ namespace RoR2
         /// <summary>Crits double the damage and armor reduces it; health does not go below zero.</summary>
         static void TakeDamageProcess(HealthComponent self, DamageInfo damageInfo)
         {
-            if (!self.alive || damageInfo.rejected) return;
+            if (!self.alive) return;
             float damage = damageInfo.damage * (damageInfo.crit ? 2f : 1f);
             float armor = self.body ? self.body.armor : 0f;
             damage *= armor >= 0f ? 1f - armor / (armor + 100f) : 2f - 100f / (100f - armor);
@@ -262,7 +257,6 @@ namespace RoR2
 
         public Inventory inventory => GetComponent<Inventory>();
         public CharacterBody GetBody() => body;
-        public GameObject GetBodyObject() => body ? body.gameObject : null;
 
         public CharacterBody SpawnBody(Vector3 position, Quaternion rotation)
         {
@@ -293,8 +287,6 @@ namespace RoR2
             itemStacks[(int)itemDef.itemIndex] = Math.Max(0, itemStacks[(int)itemDef.itemIndex] + count);
             GetComponent<CharacterMaster>()?.OnInventoryChanged();
         }
-
-        public void RemoveItem(ItemDef itemDef, int count = 1) => GiveItem(itemDef, -count);
 
         /// <summary>Changes the held equipment; the body loses the old one and gains the new one.</summary>
         public void SetEquipmentIndex(EquipmentIndex index)

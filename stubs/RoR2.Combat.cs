@@ -110,7 +110,6 @@ namespace RoR2
         public Vector3 origin;
         public float radius;
         public LayerMask mask;
-        public QueryTriggerInteraction queryTriggerInteraction;
         List<(HurtBox hurtBox, float distance, Vector3 point)> candidates = new List<(HurtBox, float, Vector3)>();
 
         public SphereSearch RefreshCandidates()
@@ -141,7 +140,6 @@ namespace RoR2
         public Vector3 origin;
         public Quaternion rotation = Quaternion.identity;
         public float scale = 1f;
-        public GameObject rootObject;
     }
 
     /// <summary>Spawns effects; every one is recorded so the host can show it.</summary>

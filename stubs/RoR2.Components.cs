@@ -19,7 +19,6 @@ namespace RoR2
         public NameTransformPair[] transformPairs = new NameTransformPair[0];
 
         public Transform FindChild(string childName) => transformPairs.FirstOrDefault(p => p.name == childName).transform;
-        public GameObject FindChildGameObject(string childName) => FindChild(childName)?.gameObject;
     }
 
     public class ModelLocator : MonoBehaviour
@@ -162,7 +161,7 @@ namespace RoR2
     public class SkateSparks : MonoBehaviour
     {
         public float maxStress, minStressForEmission, overspeedStressCoefficient, accelerationStressCoefficient, perpendicularTravelStressCoefficient, maxEmissionRate, landingStress;
-        public ParticleSystem leftParticleSystem, rightParticleSystem;
+        public ParticleSystem leftParticleSystem;
     }
 
     public class AimAnimator : MonoBehaviour
@@ -188,7 +187,6 @@ namespace RoR2
     public class ShakeEmitter : MonoBehaviour
     {
         public float duration, radius, amplitudeTimeDecay;
-        public bool scaleShakeRadiusWithLocalScale;
     }
 
     public class ObjectScaleCurve : MonoBehaviour
@@ -258,13 +256,11 @@ namespace RoR2
     {
         public int intVal;
         public LayerMask mask => new LayerMask { value = 1 << intVal };
-        public LayerMask collisionMask => mask;
 
         public static readonly LayerIndex world = new LayerIndex { intVal = 11 };
         public static readonly LayerIndex entityPrecise = new LayerIndex { intVal = 22 };
         public static readonly LayerIndex ragdoll = new LayerIndex { intVal = 10 };
         public static readonly LayerIndex projectile = new LayerIndex { intVal = 14 };
-        public static readonly LayerIndex defaultLayer = new LayerIndex { intVal = 0 };
 
         public static class CommonMasks
         {

@@ -13,7 +13,7 @@ namespace RoR2.Projectile
         public Vector3 position;
         public Quaternion rotation;
         public bool useSpeedOverride, useFuseOverride, crit;
-        public float speedOverride, fuseOverride, damage, force;
+        public float damage, force;
         public DamageColorIndex damageColorIndex;
         public ProcChainMask procChainMask;
     }
@@ -49,8 +49,6 @@ namespace RoR2.Projectile
                 damage.force = info.force;
                 damage.damageColorIndex = info.damageColorIndex;
             }
-            var simple = projectile.GetComponent<ProjectileSimple>();
-            if (simple && info.useSpeedOverride) simple.desiredForwardSpeed = info.speedOverride;
         }
     }
 
@@ -142,7 +140,6 @@ namespace RoR2.Projectile
     public class ProjectileSimple : MonoBehaviour
     {
         public float lifetime = 5f, desiredForwardSpeed;
-        public bool updateAfterFiring;
         float age;
 
         void FixedUpdate()
@@ -239,7 +236,7 @@ namespace RoR2.Projectile
     {
         public GameObject impactEffect;
         public bool destroyOnWorld, destroyOnEnemy, timerAfterImpact;
-        public float lifetime, lifetimeAfterImpact, lifetimeRandomOffset;
+        public float lifetime, lifetimeAfterImpact;
         float stopwatch, stopwatchAfterImpact;
         bool hasImpact;
 

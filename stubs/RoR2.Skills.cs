@@ -234,7 +234,6 @@ namespace RoR2
         public CharacterDirection characterDirection;
         public bool muteWalkMotion, disableAirControlUntilCollision, generateParametersOnAwake, isFlying;
         public Vector3 velocity, moveDirection, pushVelocity;
-        public bool isGrounded => !isFlying;
 
         public void ApplyForce(Vector3 force, bool alwaysApply = false, bool disableAirControlUntilCollision = false)
         {

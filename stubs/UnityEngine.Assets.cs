@@ -44,14 +44,12 @@ namespace UnityEngine
         internal override Object CloneObject() => new Material(this);
 
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void SetColor(string property, Color value) => colors[property] = value;
         public Color GetColor(string property) => colors.TryGetValue(property, out Color c) ? c : Color.black;
         public void SetFloat(string property, float value) => floats[property] = value;
         public float GetFloat(string property) => floats.TryGetValue(property, out float f) ? f : 0f;
         public void SetTexture(string property, Texture value) => textures[property] = value;
         public Texture GetTexture(string property) => textures.TryGetValue(property, out Texture t) ? t : null;
-        public void EnableKeyword(string keyword) => shaderKeywords = (shaderKeywords ?? new string[0]).Append(keyword).ToArray();
     }
 
     public class PhysicMaterial : Object { }
@@ -80,8 +78,6 @@ namespace UnityEngine
             }
         }
         bool ownsMaterial;
-
-        public Material[] sharedMaterials { get => new[] { sharedMaterial }; set => sharedMaterial = value.FirstOrDefault(); }
     }
 
     public class MeshRenderer : Renderer { }
@@ -108,8 +104,6 @@ namespace UnityEngine
         /// <summary>The "layer/state" of each animation played, in order.</summary>
         public readonly List<string> played = new List<string>();
         public void SetBool(string name, bool value) => bools[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out bool b) && b;
-        public void SetFloat(string name, float value) { }
     }
 
     public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
@@ -143,8 +137,6 @@ namespace UnityEngine
     public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
     public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
     [Flags] public enum RigidbodyConstraints { None = 0 }
-    public enum ForceMode { Force, Impulse, VelocityChange, Acceleration }
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
     public class Rigidbody : Component
     {
@@ -196,13 +188,6 @@ namespace UnityEngine
         public int value;
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
-    }
-
-    public static class Debug
-    {
-        public static void Log(object message) => Console.Error.WriteLine(message);
-        public static void LogWarning(object message) => Console.Error.WriteLine(message);
-        public static void LogError(object message) => Console.Error.WriteLine(message);
     }
 
     /// <summary>

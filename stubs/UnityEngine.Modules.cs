@@ -31,7 +31,6 @@ namespace UnityEngine.Networking
     public class NetworkIdentity : Component
     {
         public bool localPlayerAuthority;
-        public bool serverOnly;
     }
 
     /// <summary>This process is the host, so the server is always active.</summary>
@@ -39,11 +38,6 @@ namespace UnityEngine.Networking
     {
         public static bool active => true;
         public static void Spawn(GameObject obj) { }
-    }
-
-    public static class NetworkClient
-    {
-        public static bool active => true;
     }
 }
 
@@ -66,10 +60,5 @@ namespace UnityEngine.AddressableAssets
 
 namespace UnityEngine.Events
 {
-    public class UnityEvent
-    {
-        event Action listeners;
-        public void AddListener(Action call) => listeners += call;
-        public void Invoke() => listeners?.Invoke();
-    }
+    public class UnityEvent { }
 }

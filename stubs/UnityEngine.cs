@@ -92,7 +92,6 @@ namespace UnityEngine
 
     public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
     public enum Space { World, Self }
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
     public sealed class GameObject : Object
     {
@@ -166,16 +165,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Walk(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
 
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                T c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default(T);
-        }
-
         /// <summary>This object and its descendants, depth first; children whose activeSelf is false are skipped unless asked for.</summary>
         internal IEnumerable<GameObject> Walk(bool includeInactive)
         {
@@ -185,8 +174,6 @@ namespace UnityEngine
                     foreach (GameObject g in child.gameObject.Walk(includeInactive))
                         yield return g;
         }
-
-        public void SendMessage(string method, object value, SendMessageOptions options) { }
     }
 
     public class Component : Object
@@ -205,7 +192,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
         public override string ToString() => gameObject != null ? $"{gameObject.name} ({GetType().Name})" : GetType().Name;
     }
 
@@ -224,14 +210,9 @@ namespace UnityEngine
                 if (gameObject != null) Engine.Refresh(gameObject);
             }
         }
-
-        public bool isActiveAndEnabled => enabled_ && gameObject.activeInHierarchy;
     }
 
-    public class MonoBehaviour : Behaviour
-    {
-        public void Invoke(string methodName, float time) => Engine.Call(this, methodName);
-    }
+    public class MonoBehaviour : Behaviour { }
 
     public class Transform : Component, IEnumerable
     {
@@ -247,8 +228,6 @@ namespace UnityEngine
             set => SetParent(value, true);
         }
 
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public Transform root => parent_ == null ? this : parent_.root;
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
@@ -352,12 +331,9 @@ namespace UnityEngine
         public static float fixedDeltaTime = 1f / 60f;
         public static float deltaTime => fixedDeltaTime;
         public static float time { get; internal set; }
-        public static float fixedTime => time;
     }
 
     public class SerializeField : Attribute { }
-    public class DisallowMultipleComponent : Attribute { }
-    public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
 
     /// <summary>The host's frame loop: pending Starts, FixedUpdate, Update, then the queued destroys.</summary>
     public static class Loop
