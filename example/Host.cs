@@ -215,7 +215,7 @@ namespace Example
                     default: throw new FormatException();
                 }
             }
-            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is NullReferenceException && arg == null || e is OverflowException)
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException || e is OverflowException || e is NullReferenceException && arg == null)
             {
                 return $"unknown or mistyped action: {action} | {Status()}";
             }

@@ -63,7 +63,9 @@ namespace BepInEx.Bootstrap
             var metadata = type.GetCustomAttribute<BepInPlugin>();
             var info = new PluginInfo { Metadata = metadata };
             PluginInfos[metadata.GUID] = info;
-            return info.Instance = (BaseUnityPlugin)new GameObject("BepInEx_Manager").AddComponent(type);
+            var manager = new GameObject("BepInEx_Manager");
+            UnityEngine.Object.DontDestroyOnLoad(manager);
+            return info.Instance = (BaseUnityPlugin)manager.AddComponent(type);
         }
     }
 }

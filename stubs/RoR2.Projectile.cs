@@ -84,10 +84,11 @@ namespace RoR2.Projectile
             lastPosition = to;
             int steps = Math.Max(1, (int)Math.Ceiling((to - from).magnitude / Math.Max(0.05f, radius / 2f)));
             var touchedNow = new HashSet<Collider>();
+            Collider[] colliders = Physics.Colliders(LayerIndex.world.mask | LayerIndex.entityPrecise.mask).ToArray();
             for (int i = 1; i <= steps && this; i++)
             {
                 Vector3 p = from + (to - from) * (i / (float)steps);
-                foreach (Collider c in Physics.Colliders(LayerIndex.world.mask | LayerIndex.entityPrecise.mask).ToArray())
+                foreach (Collider c in colliders)
                 {
                     if (touchedNow.Contains(c) || !c || IsOwn(c) || Physics.Distance(c, p, out Vector3 closest) > radius) continue;
                     touchedNow.Add(c);

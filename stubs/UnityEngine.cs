@@ -77,6 +77,9 @@ namespace UnityEngine
         {
             if (obj) Engine.DestroyNow(obj);
         }
+
+        /// <summary>Keeps a root object when the host clears the scene.</summary>
+        public static void DontDestroyOnLoad(Object target) => Engine.persistent.Add((GameObject)target);
     }
 
     public class ScriptableObject : Object
@@ -372,11 +375,11 @@ namespace UnityEngine
         public static void Clear()
         {
             foreach (GameObject root in Engine.roots.ToArray())
-                if (!Engine.holders.Contains(root)) Object.Destroy(root);
+                if (!Engine.persistent.Contains(root)) Object.Destroy(root);
             Flush();
         }
 
-        public static IEnumerable<GameObject> SceneObjects => Engine.roots.Where(r => !Engine.holders.Contains(r)).SelectMany(r => r.Walk(true)).ToArray();
+        public static IEnumerable<GameObject> SceneObjects => Engine.roots.Where(r => r.selfActive).SelectMany(r => r.Walk(true)).ToArray();
     }
 
     internal static class Engine
@@ -384,14 +387,14 @@ namespace UnityEngine
         internal static readonly List<GameObject> roots = new List<GameObject>();
         internal static readonly List<Object> destroyQueue = new List<Object>();
         internal static readonly List<Behaviour> running = new List<Behaviour>();
-        internal static readonly HashSet<GameObject> holders = new HashSet<GameObject>();
+        internal static readonly HashSet<GameObject> persistent = new HashSet<GameObject>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
         /// <summary>An inactive parent for prefabs and loaded assets, so that they run nothing.</summary>
         internal static GameObject Holder(string name)
         {
             var holder = new GameObject(name) { selfActive = false };
-            holders.Add(holder);
+            persistent.Add(holder);
             return holder;
         }
 
