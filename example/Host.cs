@@ -93,7 +93,7 @@ namespace Example
         public void StartGame()
         {
             Loop.Clear();
-            foreach (HealthComponent h in hitsSeen.Keys.ToArray()) hitsSeen.Remove(h);
+            hitsSeen.Clear();
             (soundsSeen, effectsSeen, stunsSeen, unlocksSeen) = (AkSoundEngine.posted.Count, EffectManager.spawned.Count, SetStateOnHurt.stuns.Count, AchievementManager.unlocked.Count);
             var floor = new GameObject("Floor") { layer = LayerIndex.world.intVal };
             floor.AddComponent<BoxCollider>().size = new Vector3(400f, 1f, 400f);

@@ -265,8 +265,6 @@ namespace RoR2
             body.master = this;
             bodyObject.GetComponent<TeamComponent>().teamIndex = teamIndex;
             body.RecalculateStats();
-            if (inventory && inventory.currentEquipmentIndex != EquipmentIndex.None)
-                body.OnEquipmentGained(EquipmentCatalog.GetEquipmentDef(inventory.currentEquipmentIndex));
             return body;
         }
 
