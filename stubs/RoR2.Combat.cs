@@ -8,12 +8,17 @@ namespace RoR2
 {
     internal static class HurtBoxes
     {
-        /// <summary>Hurtboxes whose collider lies within radius of position, one per health component, nearest first.</summary>
+        /// <summary>Every hurtbox whose collider lies within radius of position, with its distance and closest point.</summary>
+        internal static List<(HurtBox hurtBox, float distance, Vector3 point)> Within(Vector3 position, float radius, int mask) =>
+            Physics.Colliders(mask)
+                .Select(c => (hurtBox: c.GetComponent<HurtBox>(), distance: Physics.Distance(c, position, out Vector3 p), point: p))
+                .Where(h => h.hurtBox && h.distance <= radius).ToList();
+
+        /// <summary>Hurtboxes within radius of position, one per health component, nearest first.</summary>
         internal static List<(HurtBox hurtBox, float distance, Vector3 point)> Near(Vector3 position, float radius, int mask)
         {
-            return Physics.Colliders(mask)
-                .Select(c => (hurtBox: c.GetComponent<HurtBox>(), distance: Physics.Distance(c, position, out Vector3 p), point: p))
-                .Where(h => h.hurtBox && h.hurtBox.healthComponent && h.distance <= radius)
+            return Within(position, radius, mask)
+                .Where(h => h.hurtBox.healthComponent)
                 .OrderBy(h => h.distance)
                 .GroupBy(h => h.hurtBox.healthComponent).Select(g => g.First())
                 .Select(h => (h.hurtBox, Math.Max(0f, h.distance), h.point)).ToList();
@@ -114,9 +119,7 @@ namespace RoR2
 
         public SphereSearch RefreshCandidates()
         {
-            candidates = Physics.Colliders(mask).Where(c => c.GetComponent<HurtBox>())
-                .Select(c => (c.GetComponent<HurtBox>(), Physics.Distance(c, origin, out Vector3 p), p))
-                .Where(h => h.Item2 <= radius).ToList();
+            candidates = HurtBoxes.Within(origin, radius, mask);
             return this;
         }
 
