@@ -37,27 +37,21 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
 
-        public static Object Instantiate(Object original)
-        {
-            if (original is GameObject go) return Engine.Clone(go, null, false, null, null);
-            if (original is Component c) return Engine.Clone(c.gameObject, null, false, null, null).GetComponent(c.GetType());
-            Object copy = original.CloneObject();
-            copy.name = original.name + "(Clone)";
-            copy.destroyed = copy.destroyQueued = false;
-            return copy;
-        }
+        public static Object Instantiate(Object original) => Copy(original, null, null, null);
+        public static Object Instantiate(Object original, Transform parent) => Copy(original, parent, null, null);
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Copy(original, null, position, rotation);
 
-        public static Object Instantiate(Object original, Transform parent)
+        static Object Copy(Object original, Transform parent, Vector3? position, Quaternion? rotation)
         {
+            if (!(original is GameObject) && !(original is Component))
+            {
+                Object asset = original.CloneObject();
+                asset.name = original.name + "(Clone)";
+                asset.destroyed = asset.destroyQueued = false;
+                return asset;
+            }
             GameObject go = original as GameObject ?? ((Component)original).gameObject;
-            GameObject copy = Engine.Clone(go, parent, false, null, null);
-            return original is GameObject ? copy : (Object)copy.GetComponent(original.GetType());
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            GameObject go = original as GameObject ?? ((Component)original).gameObject;
-            GameObject copy = Engine.Clone(go, null, false, position, rotation);
+            GameObject copy = Engine.Clone(go, parent, position, rotation);
             return original is GameObject ? copy : (Object)copy.GetComponent(original.GetType());
         }
 
@@ -490,14 +484,14 @@ namespace UnityEngine
         /// copy, references to anything else stay, and serialized list and array fields that were
         /// null get an empty value.
         /// </summary>
-        internal static GameObject Clone(GameObject original, Transform parent, bool keepName, Vector3? position, Quaternion? rotation)
+        internal static GameObject Clone(GameObject original, Transform parent, Vector3? position, Quaternion? rotation)
         {
             var map = new Dictionary<Object, Object>();
             GameObject copy = CopyTree(original, map);
             foreach (KeyValuePair<Object, Object> pair in map.ToArray())
                 if (pair.Value is Component c && !(c is Transform))
                     CopyFields(pair.Key, c, map);
-            if (!keepName) copy.name = original.name + "(Clone)";
+            copy.name = original.name + "(Clone)";
             copy.transform.parent_ = parent;
             if (parent != null) parent.children.Add(copy.transform);
             else roots.Add(copy);
