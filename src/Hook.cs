@@ -183,9 +183,8 @@ namespace Bomber
             {
                 if(self.body.name.Contains("DragonBomberBody")) 
                 {
-                    // Self-damage shrinks with level: level 1 keeps 20%, and from level 3 on the
-                    // multiplier is zero or below.
-                    damageInfo.damage *= 0.3f - self.body.level / 10f;
+                    // Bomber resists 70% + level of its own explosions: level 1 keeps 29%.
+                    damageInfo.damage *= 0.3f - self.body.level / 100f;
                     if (NetworkServer.active)
                     {
                         // A 5-second buff added on the server only.

@@ -83,7 +83,7 @@ namespace Tests
             Assert.Equal(player.damage * 4f, bomb.GetComponent<ProjectileDamage>().damage, 3);
             Assert.Equal("PoppyBomb", player.skillLocator.utility.skillDef.activationState.stateType.Name);
 
-            float playerHealth = player.healthComponent.health, selfDamage = player.damage * 4f * (0.3f - player.level / 10f);
+            float playerHealth = player.healthComponent.health, selfDamage = player.damage * 4f * (0.3f - player.level / 100f);
             Assert.True(EnemyLost(() => Run("utility")) >= player.damage * 4f);
             Assert.Equal(selfDamage, playerHealth - player.healthComponent.health, 2);
             Assert.True(player.characterMotor.pushVelocity.z < 0f);
@@ -165,7 +165,7 @@ namespace Tests
             Run("level=2", "aim=0,-1,1", "utility", "wait=0.3");
             float before = player.healthComponent.health;
             Run("utility");
-            Assert.Equal(player.damage * 4f * 0.1f, before - player.healthComponent.health, 2);
+            Assert.Equal(player.damage * 4f * 0.28f, before - player.healthComponent.health, 2);
         }
 
         [Fact]
