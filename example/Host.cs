@@ -105,6 +105,7 @@ namespace Example
             playerMaster = playerObject.AddComponent<CharacterMaster>();
             playerMaster.bodyPrefab = Bomber.Bomber.characterPrefab;
             playerMaster.teamIndex = TeamIndex.Player;
+            AchievementManager.localUser.cachedMaster = playerMaster;
             player = playerMaster.SpawnBody(new Vector3(0f, 0.95f, 0f), Quaternion.identity);
 
             enemyMaster = UnityEngine.Object.Instantiate(plugin.doppelganger).GetComponent<CharacterMaster>();

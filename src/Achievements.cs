@@ -39,7 +39,7 @@ namespace Bomber
             LanguageAPI.Add(langDesc, Description);
             def.cachedName = AchievementName + AchievementIdentifier + "_UNLOCKABLE_ID";
             // Strings are resolved lazily so they follow the current language at display time.
-            Func<string> GetHowToUnlock = () => Language.GetStringFormatted("UNLOCKED_FORMAT", Language.GetString(langName), Language.GetString(langDesc));
+            Func<string> GetHowToUnlock = () => Language.GetStringFormatted("UNLOCK_VIA_FORMAT", Language.GetString(langName), Language.GetString(langDesc));
             Func<string> GetUnlocked = () => Language.GetStringFormatted("UNLOCKED_FORMAT", Language.GetString(langName), Language.GetString(langDesc));
             def.getHowToUnlockString = GetHowToUnlock;
             def.getUnlockedString = GetUnlocked;
@@ -58,14 +58,14 @@ namespace Bomber
     internal class SurvivorChallenge : BaseAchievement
     {
         /// <summary>
-        /// Runs on every inventory change of any master; only player-team masters with a live body
-        /// and 20 or more Sticky Bombs grant it.
+        /// Runs on every inventory change of any master; only the local user's own master, on the
+        /// player team with a live body and 20 or more Sticky Bombs, grants it.
         /// </summary>
         private void OnInventoryChanged(On.RoR2.CharacterMaster.orig_OnInventoryChanged orig, RoR2.CharacterMaster self)
         {
             // The original runs first so the item count read below already includes the change.
             orig(self);
-            if (self && self.teamIndex is TeamIndex.Player && self.inventory && self.GetBody())
+            if (self && self.teamIndex is TeamIndex.Player && self == base.localUser.cachedMaster && self.inventory && self.GetBody())
             {
                 ItemDef stickBombs = RoR2Content.Items.StickyBomb;
                 if (self.inventory.GetItemCount(stickBombs) >= 20)

@@ -188,7 +188,7 @@ namespace Bomber
                 {
                     // Counts time since the bomb was launched; detonation is refused until it
                     // reaches 3.
-                    stopwatch += Time.fixedDeltaTime;
+                    stopwatch += Time.deltaTime;
                     if (indicatorInstance)
                     {
                         UnityEngine.Object.Destroy(indicatorInstance);
@@ -197,13 +197,18 @@ namespace Bomber
             }
         }
         /// <summary>
-        /// Removing the controller also removes its bomb.
+        /// Removing the controller also removes its bomb and its aim indicator; Update makes a new
+        /// indicator if the controller is enabled again.
         /// </summary>
         private void OnDisable()
         {
             if (bomb)
             {
                 Destroy(bomb);
+            }
+            if (indicatorInstance)
+            {
+                Destroy(indicatorInstance);
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using EntityStates;
 using EntityStates.CaptainSupplyDrop;
 using EntityStates.GolemMonster;
@@ -25,10 +26,10 @@ namespace Bomber
         private uint SoundID;
 
         /// <summary>
-        /// Static so that FlashBomb, running in the other state, can read the marker's position and
-        /// rotation when it fires.
+        /// Each body's aiming state has its own marker; FlashBomb, running on another of the body's
+        /// machines, reads its position and rotation from this state when it fires.
         /// </summary>
-        public static GameObject areaIndicatorInstance;
+        public GameObject areaIndicatorInstance;
 
         private GameObject laserEffect;
 
@@ -73,11 +74,12 @@ namespace Bomber
 
             // A new marker is made on every entry and is destroyed in OnExit. Scale 6 on y makes
             // the marker tall.
-            FlashBombBase.areaIndicatorInstance = UnityEngine.Object.Instantiate<GameObject>(ArrowRain.areaIndicatorPrefab);
-            FlashBombBase.areaIndicatorInstance.transform.localScale = new Vector3(1f, 6f, 1f);
-            // A fresh SkillDef is built on each entry. It fires FlashBomb on the "Weapon" machine
-            // with one stock and no recharge, so the override gives exactly one shot.
-            SkillDef = ScriptableObject.CreateInstance<SkillDef>();
+            this.areaIndicatorInstance = UnityEngine.Object.Instantiate<GameObject>(ArrowRain.areaIndicatorPrefab);
+            this.areaIndicatorInstance.transform.localScale = new Vector3(1f, 6f, 1f);
+            // The SkillDef is built on the first entry and reused, so every body sets and unsets the
+            // same one. It fires FlashBomb on the "Weapon" machine with one stock and no recharge,
+            // so the override gives exactly one shot.
+            SkillDef = (SkillDef) ? SkillDef : ScriptableObject.CreateInstance<SkillDef>();
             SkillDef.activationState = new SerializableEntityStateType(typeof(FlashBomb));
             SkillDef.activationStateMachineName = "Weapon";
             SkillDef.baseMaxStock = 1;
@@ -113,7 +115,7 @@ namespace Bomber
 
         private void UpdateAreaIndicator()
         {
-            if (FlashBombBase.areaIndicatorInstance)
+            if (this.areaIndicatorInstance)
             {
                 // Aims up to 1000 units against world geometry only. If nothing is hit, the marker
                 // keeps its last position.
@@ -122,10 +124,10 @@ namespace Bomber
                 RaycastHit raycastHit;
                 if (Physics.Raycast(aimRay, out raycastHit, num, LayerIndex.world.mask))
                 {
-                    FlashBombBase.areaIndicatorInstance.transform.position = raycastHit.point;
+                    this.areaIndicatorInstance.transform.position = raycastHit.point;
                     // The marker stands along the surface normal, so the strike's rotation follows
                     // slopes and walls.
-                    FlashBombBase.areaIndicatorInstance.transform.up = raycastHit.normal;
+                    this.areaIndicatorInstance.transform.up = raycastHit.normal;
                 }
             }
         }
@@ -188,7 +190,7 @@ namespace Bomber
                 EntityState.Destroy(this.laserEffect);
             }
             // The marker is removed even when the laser was never created.
-            EntityState.Destroy(FlashBombBase.areaIndicatorInstance.gameObject);
+            EntityState.Destroy(this.areaIndicatorInstance.gameObject);
             if (this.primarySkillSlot)
             {
                 this.primarySkillSlot.UnsetSkillOverride(this, FlashBombBase.SkillDef, GenericSkill.SkillOverridePriority.Contextual);
@@ -230,8 +232,11 @@ namespace Bomber
 
         protected void Fire()
         {
+            // The marker is the one of this body's own aiming state, which is still running.
+            FlashBombBase aimingState = base.gameObject.GetComponents<EntityStateMachine>().Select(machine => machine.state).OfType<FlashBombBase>().FirstOrDefault();
+            GameObject areaIndicatorInstance = (aimingState != null) ? aimingState.areaIndicatorInstance : null;
             // Without a marker nothing is fired, though the sound and animation still play.
-            if (FlashBombBase.areaIndicatorInstance)
+            if (areaIndicatorInstance)
             {
                 // Only the authority spawns the projectile, so there is one strike per throw. It
                 // deals 8x body damage.
@@ -242,12 +247,12 @@ namespace Bomber
                         crit = base.RollCrit(),
                         damage = base.characterBody.damage * 8f,
                         damageColorIndex = DamageColorIndex.Default,
-                        position = FlashBombBase.areaIndicatorInstance.transform.position,
+                        position = areaIndicatorInstance.transform.position,
                         owner = base.gameObject,
                         procChainMask = default(ProcChainMask),
                         projectilePrefab = Prefabs.flashbombPrefab,
                         force = 500f,
-                        rotation = FlashBombBase.areaIndicatorInstance.transform.rotation,
+                        rotation = areaIndicatorInstance.transform.rotation,
                         useFuseOverride = false,
                         useSpeedOverride = false,
                         target = null

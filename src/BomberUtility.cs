@@ -34,11 +34,13 @@ namespace Bomber
             {
                 component.DetonatePoppyBomb();
             }
-            if (PoppyBombBase.utilitySkillSlot)
+            // This body's own utility slot, not the slot of whichever body threw last.
+            GenericSkill utilitySkillSlot = (base.skillLocator) ? base.skillLocator.utility : null;
+            if (utilitySkillSlot)
             {
                 // Must use the same key, the body's gameObject, that PoppyBombBase used to set the
                 // override. Otherwise the override stays.
-                PoppyBombBase.utilitySkillSlot.UnsetSkillOverride(base.gameObject, PoppyBombBase.SkillDef, GenericSkill.SkillOverridePriority.Contextual);
+                utilitySkillSlot.UnsetSkillOverride(base.gameObject, PoppyBombBase.SkillDef, GenericSkill.SkillOverridePriority.Contextual);
             }
         }
 
@@ -100,7 +102,8 @@ namespace Bomber
 			{
 				Fire();
 			}
-			PoppyBombBase.SkillDef = ScriptableObject.CreateInstance<SkillDef>();
+			// Built on the first throw and reused, so every body sets and unsets the same SkillDef.
+			PoppyBombBase.SkillDef = (PoppyBombBase.SkillDef) ? PoppyBombBase.SkillDef : ScriptableObject.CreateInstance<SkillDef>();
 			PoppyBombBase.SkillDef.activationState = new SerializableEntityStateType(typeof(PoppyBomb));
 			// Runs on its own "PoppyBombDetonate" machine, so detonating does not have to wait for
 			// the Weapon machine.

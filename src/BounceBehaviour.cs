@@ -61,7 +61,7 @@ namespace Bomber
                         bool flag5 = !NetworkServer.active;
                         if (flag5)
                         {
-                            return;
+                            continue;
                         }
                         // Damage is four times the owner's damage stat. An owner with 12 damage
                         // deals 48. A proc coefficient of 0 keeps on-hit item effects from
@@ -73,7 +73,7 @@ namespace Bomber
                             damageColorIndex = (DamageColorIndex)10,
                             damageType = (DamageType)131072,
                             inflictor = this.owner,
-                           position = arr[i].healthComponent.body.corePosition - base.transform.position,
+                           position = arr[i].healthComponent.body.corePosition,
                             procCoefficient = 0f
                         };
                         arr[i].healthComponent.TakeDamage(damageInfo);

@@ -476,8 +476,10 @@ namespace Bomber
 
             flashboome.blastRadius = 25f;
             // applyScale is turned off so the fixed 100 scale is used instead of one taken from
-            // the blast radius. This changes the impact effect prefab shared with the base
-            // airstrike.
+            // the blast radius. The impact effect is cloned and registered first, so the base
+            // airstrike's own effect stays as it is.
+            flashboome.impactEffect = PrefabAPI.InstantiateClone(flashboome.impactEffect, "BomberFlashbombImpactEffect", false);
+            ContentAddition.AddEffect(flashboome.impactEffect);
             flashboome.impactEffect.GetComponent<EffectComponent>().applyScale = false;
             flashboome.impactEffect.transform.localScale = new Vector3(100, 100, 100);
 
@@ -637,7 +639,7 @@ namespace Bomber
             #region poppy radius indicators
 
             // The sphere is flattened on Z, so under the 20x ghost scale it reads as a disc
-            // indicator. Both copies share one name.
+            // indicator.
             GameObject AAPCPAradiusIndicator = PrefabAPI.InstantiateClone(flashbombRadiusIndicator, "BomberPoppyBombSphere1Prefab", true);
             AAPCPAradiusIndicator.AddComponent<NetworkIdentity>();
             AAPCPAradiusIndicator.transform.SetParent(pbPrefabModel.transform);
@@ -651,7 +653,7 @@ namespace Bomber
             UnityEngine.Object.Destroy(AAPCPAradiusIndicator.GetComponent<SphereCollider>());
 
 
-            GameObject AAPCPAradiusIndicator2 = PrefabAPI.InstantiateClone(flashbombRadiusIndicator, "BomberPoppyBombSphere1Prefab", true);
+            GameObject AAPCPAradiusIndicator2 = PrefabAPI.InstantiateClone(flashbombRadiusIndicator, "BomberPoppyBombSphere2Prefab", true);
             AAPCPAradiusIndicator2.AddComponent<NetworkIdentity>();
             AAPCPAradiusIndicator2.transform.SetParent(pbPrefabModel.transform);
             AAPCPAradiusIndicator2.transform.localPosition = Vector3.zero;

@@ -412,6 +412,7 @@ namespace RoR2
         internal static readonly Dictionary<string, string> strings = new Dictionary<string, string>
         {
             ["UNLOCKED_FORMAT"] = "{0}: {1}",
+            ["UNLOCK_VIA_FORMAT"] = "Unlock via {0}: {1}",
         };
 
         public static string GetString(string token) => token != null && strings.TryGetValue(token, out string s) ? s : token;

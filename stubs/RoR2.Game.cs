@@ -77,6 +77,8 @@ namespace RoR2
     public static class AchievementManager
     {
         public static readonly List<string> unlocked = new List<string>();
+        /// <summary>The one player at this machine; the host points it at the player's master.</summary>
+        public static readonly LocalUser localUser = new LocalUser();
 
         public static void Install(Assembly assembly)
         {
@@ -85,6 +87,7 @@ namespace RoR2
                 var attribute = type.GetCustomAttribute<RegisterAchievementAttribute>();
                 if (attribute == null) continue;
                 var achievement = (BaseAchievement)Activator.CreateInstance(type, true);
+                achievement.localUser = localUser;
                 achievement.unlockableDef = UnlockableCatalog.GetUnlockableDef(attribute.unlockableRewardIdentifier);
                 achievement.OnInstall();
             }
@@ -97,6 +100,11 @@ namespace RoR2
             achievement.OnUninstall();
         }
     }
+
+    public class LocalUser
+    {
+        public CharacterMaster cachedMaster;
+    }
 }
 
 namespace RoR2.Achievements
@@ -104,6 +112,7 @@ namespace RoR2.Achievements
     public abstract class BaseAchievement
     {
         public UnlockableDef unlockableDef;
+        public LocalUser localUser;
         bool installed;
 
         public virtual void OnInstall() => installed = true;

@@ -38,7 +38,7 @@ namespace Tests
             Assert.Contains(ContentAddition.effects, e => e.name == "AANukeEffect");
             Assert.Contains(BuffCatalog.buffDefs, b => b.name == "Lightweight");
             Assert.Contains(EquipmentCatalog.equipmentDefs, e => Language.GetString(e.nameToken) == "NOV_AA");
-            Assert.Equal("Demolitionist: Pickup 20 Sticky Bombs in a single run.",
+            Assert.Equal("Unlock via Demolitionist: Pickup 20 Sticky Bombs in a single run.",
                 UnlockableCatalog.GetUnlockableDef("ACHIEVEMENT_BOMBER_SURVIVORUNLOCKABLE_UNLOCKABLE_ID").getHowToUnlockString());
             Assert.Contains(ContentAddition.masters, m => m.name == "BomberMaster");
         }

@@ -102,6 +102,22 @@ namespace Tests
         }
 
         [Fact]
+        public void Two_bombers_throwing_pulse_bombs_each_detonate_their_own()
+        {
+            Run("aim=0,-1,1", "utility", "wait=0.3");
+            enemy.inputBank.aimDirection = new Vector3(0f, -1f, -1f);
+            enemy.inputBank.skill3.PushState(true);
+            host.Step();
+            enemy.inputBank.skill3.PushState(false);
+            Run("wait=0.3");
+            Assert.Equal("PoppyBomb", enemy.skillLocator.utility.skillDef.activationState.stateType.Name);
+
+            Run("utility", "wait=0.1");
+            Assert.Equal("PoppyBombBase", player.skillLocator.utility.skillDef.activationState.stateType.Name);
+            Assert.Equal("PoppyBomb", enemy.skillLocator.utility.skillDef.activationState.stateType.Name);
+        }
+
+        [Fact]
         public void Special_aims_then_primary_fires_the_flash_bomb_that_strikes_and_stuns_after_landing()
         {
             Run("aim=0,-0.2,1", "special", "wait=0.1");
@@ -121,6 +137,7 @@ namespace Tests
             Assert.Equal(player.damage * 8f, bomb.GetComponent<ProjectileDamage>().damage, 3);
             EntityStateMachine ghost = bomb.GetComponent<ProjectileController>().ghost.GetComponentInChildren<EntityStateMachine>();
             Assert.Equal("FlashbombEntryState", ghost.state.GetType().Name);
+            Assert.True(LegacyResourcesAPI.Load<GameObject>("prefabs/projectiles/captainairstrikeprojectile1").GetComponent<ProjectileImpactExplosion>().impactEffect.GetComponent<EffectComponent>().applyScale);
 
             Run("wait=0.6");
             Assert.Equal("DeployState", ghost.state.GetType().Name);
@@ -134,6 +151,26 @@ namespace Tests
             Assert.Equal(0, player.skillLocator.special.stock);
             Run("wait=6");
             Assert.Equal(1, player.skillLocator.special.stock);
+        }
+
+        [Fact]
+        public void Two_bombers_aiming_the_special_at_once_keep_their_own_markers_and_overrides()
+        {
+            Run("aim=0,-1,1", "special", "wait=0.1");
+            enemy.inputBank.aimDirection = new Vector3(0f, -1f, 0f);
+            enemy.inputBank.skill4.PushState(true);
+            Run("wait=0.1");
+            Assert.Equal("FlashBombBase", State(enemy, "Slide"));
+
+            Run("primary", "wait=0.1");
+            Assert.Equal("StickyBomb", player.skillLocator.primary.skillDef.activationState.stateType.Name);
+            Assert.True(Assert.Single(Live("BomberFlashbombPrefab")).transform.position.z < 5f);
+            Assert.Equal(10f, Assert.Single(Live("HuntressArrowRainIndicator")).transform.position.z, 1);
+
+            enemy.inputBank.skill1.PushState(true);
+            Run("wait=0.1");
+            Assert.Equal("Idle", State(enemy, "Slide"));
+            Assert.Empty(Live("HuntressArrowRainIndicator"));
         }
 
         [Fact]
