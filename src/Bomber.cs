@@ -535,9 +535,7 @@ namespace Bomber
                 }
             }
 
-            TeamComponent teamComponent;
-            if (characterPrefab.GetComponent<TeamComponent>() != null) teamComponent = characterPrefab.GetComponent<TeamComponent>();
-            else teamComponent = characterPrefab.GetComponent<TeamComponent>();
+            TeamComponent teamComponent = characterPrefab.GetComponent<TeamComponent>();
 
             teamComponent.hideAllyCardDisplay = false;
             teamComponent.teamIndex = TeamIndex.None;
@@ -717,7 +715,7 @@ namespace Bomber
             // A state machine's states are sent over the network only if the machine is listed in
             // NetworkStateMachine.stateMachines. The two new machines are appended, so the
             // machines inherited from the commando keep their positions in the array.
-            var stateMachines = Enumerable.ToList(network.stateMachines);
+            var stateMachines = network.stateMachines.ToList();
             stateMachines.Add(poppy);
             stateMachines.Add(poppydetonate);
             network.stateMachines = stateMachines.ToArray();

@@ -21,11 +21,9 @@ namespace Bomber
         void Start()
         {
             ProjectileController projectileController = base.GetComponent<ProjectileController>();
-            bool flag6 = projectileController;
-            if (flag6)
+            if (projectileController)
             {
-                bool flag7 = projectileController.owner;
-                if (flag7)
+                if (projectileController.owner)
                 {
                     owner = projectileController.owner;
                     body = owner.GetComponent<CharacterBody>();
@@ -46,8 +44,7 @@ namespace Bomber
             HurtBox[] arr = this.sphereSearch.RefreshCandidates().FilterCandidatesByDistinctHurtBoxEntities().OrderCandidatesByDistance().FilterCandidatesByDistinctHurtBoxEntities().GetHurtBoxes();
             for (int i = 0; i < arr.Length; i++)
             {
-                bool flag4 = arr[i] && arr[i].healthComponent && arr[i].healthComponent.body && arr[i].healthComponent.body.characterMotor;
-                if (flag4)
+                if (arr[i] && arr[i].healthComponent && arr[i].healthComponent.body && arr[i].healthComponent.body.characterMotor)
                 {
                    // The push points from the bomb to each body's core, so bodies are thrown
                    // outward at a fixed force of 12000, whatever their distance within the 12 unit
@@ -58,8 +55,7 @@ namespace Bomber
                     // pushed.
                     if (arr[i].healthComponent.body.name.Contains("DragonBomberBody") || arr[i].healthComponent.body.teamComponent.teamIndex != TeamIndex.Player)
                     {
-                        bool flag5 = !NetworkServer.active;
-                        if (flag5)
+                        if (!NetworkServer.active)
                         {
                             continue;
                         }
@@ -70,8 +66,8 @@ namespace Bomber
                         {
                             attacker = this.owner,
                             damage = this.body.damage * 4f,
-                            damageColorIndex = (DamageColorIndex)10,
-                            damageType = (DamageType)131072,
+                            damageColorIndex = DamageColorIndex.Void,
+                            damageType = DamageType.AOE,
                             inflictor = this.owner,
                            position = arr[i].healthComponent.body.corePosition,
                             procCoefficient = 0f

@@ -56,17 +56,13 @@ namespace Bomber
         /// The effect spawns only when all three muzzles are found. Each copy is parented to its
         /// muzzle, so it follows the model.
         /// </summary>
-        private void SpawnEffect(Transform t1, Transform t2, Transform t3)
+        private void SpawnEffect(Transform muzzleCenter, Transform muzzleRight, Transform muzzleLeft)
         {
-            Transform muzzleRight = t1;
-            Transform muzzleLeft = t2;
-            Transform muzzleCenter = t3;
-
-            if(muzzleRight != null && muzzleLeft != null && muzzleCenter != null)
+            if(muzzleCenter != null && muzzleRight != null && muzzleLeft != null)
             {
+                UnityEngine.Object.Instantiate<GameObject>(Prefabs.DetonateEffect, muzzleCenter);
                 UnityEngine.Object.Instantiate<GameObject>(Prefabs.DetonateEffect, muzzleRight);
                 UnityEngine.Object.Instantiate<GameObject>(Prefabs.DetonateEffect, muzzleLeft);
-                UnityEngine.Object.Instantiate<GameObject>(Prefabs.DetonateEffect, muzzleCenter);
             }
         }
 

@@ -179,7 +179,7 @@ namespace Bomber
 
         private static void HealthComponent_TakeDamage(On.RoR2.HealthComponent.orig_TakeDamage orig, HealthComponent self, DamageInfo damageInfo)
         {
-            if (damageInfo.damageType == (DamageType)131072)
+            if (damageInfo.damageType == DamageType.AOE)
             {
                 if(self.body.name.Contains("DragonBomberBody")) 
                 {

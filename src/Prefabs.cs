@@ -67,8 +67,8 @@ namespace Bomber
             // Children are removed with Destroy, which is deferred, so iterating the transform
             // while destroying does not skip entries in the same frame. The controller's sprite
             // positions are emptied next so it does not refer to the removed children.
-            foreach (Transform transform in (Transform)Crosshair.transform)
-                UnityEngine.Object.Destroy((UnityEngine.Object)transform.gameObject);
+            foreach (Transform transform in Crosshair.transform)
+                UnityEngine.Object.Destroy(transform.gameObject);
             // With no spread positions, the base controller moves nothing; the layout is left to
             // BomberCrosshairController and to the images added below.
             Crosshair.GetComponent<CrosshairController>().spriteSpreadPositions = Array.Empty<CrosshairController.SpritePosition>();
@@ -107,8 +107,8 @@ namespace Bomber
             //*flashbomb crosshair*
             flashbombCrosshair = PrefabAPI.InstantiateClone(LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody").GetComponent<CharacterBody>().defaultCrosshairPrefab, "BomberFlashBombCrosshair", false);
             UnityEngine.Object.Destroy(flashbombCrosshair.GetComponent<RawImage>());
-            foreach (Transform transform in (Transform)flashbombCrosshair.transform)
-                UnityEngine.Object.Destroy((UnityEngine.Object)transform.gameObject);
+            foreach (Transform transform in flashbombCrosshair.transform)
+                UnityEngine.Object.Destroy(transform.gameObject);
 
             flashbombCrosshair.GetComponent<CrosshairController>().spriteSpreadPositions = Array.Empty<CrosshairController.SpritePosition>();
 

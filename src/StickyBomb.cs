@@ -88,16 +88,14 @@ namespace Bomber
                     Transform transform = component.FindChild(this.muzzleString);
                     if (transform)
                     {
-                        Vector3 vector2 = Vector3.zero;
                         if (this.muzzleString == "LHand")
                         {
-                            vector2 = new Vector3(transform.position.x, transform.position.y + 2.0f, transform.position.z+0.8f);
+                            vector = new Vector3(transform.position.x, transform.position.y + 2.0f, transform.position.z+0.8f);
                         }
                         else
                         {
-                            vector2 = new Vector3(transform.position.x, transform.position.y + 2.0f, transform.position.z-0.8f);
+                            vector = new Vector3(transform.position.x, transform.position.y + 2.0f, transform.position.z-0.8f);
                         }
-                        vector = vector2;
                     }
                 }
             }
