@@ -734,10 +734,10 @@ namespace Bomber
             characterDisplay.AddComponent<NetworkIdentity>();
 
             // Clear shader keywords on cloned commando materials so they don't render transparent
-            var childLocator = characterDisplay.GetComponentInChildren<ModelSkinController>().skins;
-            foreach (var item in childLocator)
+            var skins = characterDisplay.GetComponentInChildren<ModelSkinController>().skins;
+            foreach (var skin in skins)
             {
-                var renderinfo = item.rendererInfos;
+                var renderinfo = skin.rendererInfos;
 
                 for (int i = 0; i < renderinfo.Length; i++)
                 {

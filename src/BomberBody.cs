@@ -37,10 +37,10 @@ namespace Bomber
             {
                 body = newBody;
             }
-            RoR2.Projectile.ProjectileController newGhost = base.gameObject.GetComponent<RoR2.Projectile.ProjectileController>();
-            if (newGhost && newGhost.ghostPrefab)
+            RoR2.Projectile.ProjectileController newController = base.gameObject.GetComponent<RoR2.Projectile.ProjectileController>();
+            if (newController && newController.ghostPrefab)
             {
-                ghost = newGhost.ghostPrefab;
+                ghost = newController.ghostPrefab;
             }
             RoR2.Projectile.ProjectileImpactExplosion newExplosion = base.gameObject.GetComponent<RoR2.Projectile.ProjectileImpactExplosion>();
             if (newExplosion)
@@ -53,10 +53,10 @@ namespace Bomber
 
                 if (model)
                 {
-                    GameObject newRenderer = model.transform.Find("AAmodel(Clone)").gameObject;
-                    if (newRenderer)
+                    GameObject newModel = model.transform.Find("AAmodel(Clone)").gameObject;
+                    if (newModel)
                     {
-                        renderer = newRenderer.GetComponent<MeshRenderer>();
+                        renderer = newModel.GetComponent<MeshRenderer>();
                         if (renderer)
                         {
                             // The material is copied so the emission flashes below affect only

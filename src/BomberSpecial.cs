@@ -119,10 +119,10 @@ namespace Bomber
             {
                 // Aims up to 1000 units against world geometry only. If nothing is hit, the marker
                 // keeps its last position.
-                float num = 1000f;
+                float maxDistance = 1000f;
                 Ray aimRay = base.GetAimRay();
                 RaycastHit raycastHit;
-                if (Physics.Raycast(aimRay, out raycastHit, num, LayerIndex.world.mask))
+                if (Physics.Raycast(aimRay, out raycastHit, maxDistance, LayerIndex.world.mask))
                 {
                     this.areaIndicatorInstance.transform.position = raycastHit.point;
                     // The marker stands along the surface normal, so the strike's rotation follows
@@ -159,16 +159,16 @@ namespace Bomber
 
             if (this.laserEffect && this.laserLineComponent)
             {
-                float num = 1000f;
+                float maxDistance = 1000f;
                 Ray aimRay = base.GetAimRay();
                 // The laser starts at the hand the effect is parented to, not at the aim origin.
                 Vector3 position = this.laserEffect.transform.parent.position;
-                Vector3 point = aimRay.GetPoint(num);
+                Vector3 point = aimRay.GetPoint(maxDistance);
                 this.laserDirection = point - position;
                 RaycastHit raycastHit;
                 // Unlike the marker, the laser also stops on characters, so it can end on an enemy
                 // while the marker stays on the ground.
-                if (Physics.Raycast(aimRay, out raycastHit, num, LayerIndex.world.mask | LayerIndex.entityPrecise.mask))
+                if (Physics.Raycast(aimRay, out raycastHit, maxDistance, LayerIndex.world.mask | LayerIndex.entityPrecise.mask))
                 {
                     point = raycastHit.point;
                 }
@@ -340,24 +340,24 @@ namespace Bomber
                         ProjectileController ProjCon = authorityTransform.gameObject.GetComponent<ProjectileController>();
                         if (ProjCon)
                         {
-                            GameObject gameObject = ProjCon.owner;
-                            if (gameObject)
+                            GameObject ownerObject = ProjCon.owner;
+                            if (ownerObject)
                             {
-                                CharacterBody body = gameObject.GetComponent<CharacterBody>();
+                                CharacterBody body = ownerObject.GetComponent<CharacterBody>();
                                 if (body)
                                 {
                                     if (NetworkServer.active)
                                     {
                                         Vector3 corePosition = base.transform.position;
-                                        Vector3 poo = -base.transform.up;
+                                        Vector3 down = -base.transform.up;
                                         // The bullet starts impactBulletDistance above the marker
                                         // along its up axis and travels one unit past it, so it
                                         // always reaches the surface. It deals 4x the owner's
                                         // damage and has a proc coefficient of 0.
                                         BulletAttack bulletAttack = new BulletAttack
                                         {
-                                            origin = corePosition - poo * HitGroundState.impactBulletDistance,
-                                            aimVector = poo,
+                                            origin = corePosition - down * HitGroundState.impactBulletDistance,
+                                            aimVector = down,
                                             maxDistance = HitGroundState.impactBulletDistance + 1f,
                                             stopperMask = 0,
                                             hitMask = LayerIndex.CommonMasks.bullet,
@@ -367,7 +367,7 @@ namespace Bomber
                                             bulletCount = 1u,
                                             minSpread = 0f,
                                             maxSpread = 0f,
-                                            owner = gameObject,
+                                            owner = ownerObject,
                                             weapon = base.gameObject,
                                             procCoefficient = 0f,
                                             falloffModel = BulletAttack.FalloffModel.None,

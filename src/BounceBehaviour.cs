@@ -41,19 +41,19 @@ namespace Bomber
             this.sphereSearch.radius = this.radius;
             this.sphereSearch.mask = LayerIndex.entityPrecise.mask;
             this.sphereSearch.origin = base.transform.position;
-            HurtBox[] arr = this.sphereSearch.RefreshCandidates().FilterCandidatesByDistinctHurtBoxEntities().OrderCandidatesByDistance().FilterCandidatesByDistinctHurtBoxEntities().GetHurtBoxes();
-            for (int i = 0; i < arr.Length; i++)
+            HurtBox[] hurtBoxes = this.sphereSearch.RefreshCandidates().FilterCandidatesByDistinctHurtBoxEntities().OrderCandidatesByDistance().FilterCandidatesByDistinctHurtBoxEntities().GetHurtBoxes();
+            for (int i = 0; i < hurtBoxes.Length; i++)
             {
-                if (arr[i] && arr[i].healthComponent && arr[i].healthComponent.body && arr[i].healthComponent.body.characterMotor)
+                if (hurtBoxes[i] && hurtBoxes[i].healthComponent && hurtBoxes[i].healthComponent.body && hurtBoxes[i].healthComponent.body.characterMotor)
                 {
                    // The push points from the bomb to each body's core, so bodies are thrown
                    // outward at a fixed force of 12000, whatever their distance within the 12 unit
                    // radius.
-                   arr[i].healthComponent.body.characterMotor.ApplyForce((arr[i].healthComponent.body.corePosition - base.transform.position).normalized * this.force, true, false);
+                   hurtBoxes[i].healthComponent.body.characterMotor.ApplyForce((hurtBoxes[i].healthComponent.body.corePosition - base.transform.position).normalized * this.force, true, false);
                     // Bodies named DragonBomberBody are damaged even on the player team. Every
                     // other non-player-team body is also damaged. Other player bodies are only
                     // pushed.
-                    if (arr[i].healthComponent.body.name.Contains("DragonBomberBody") || arr[i].healthComponent.body.teamComponent.teamIndex != TeamIndex.Player)
+                    if (hurtBoxes[i].healthComponent.body.name.Contains("DragonBomberBody") || hurtBoxes[i].healthComponent.body.teamComponent.teamIndex != TeamIndex.Player)
                     {
                         if (!NetworkServer.active)
                         {
@@ -69,10 +69,10 @@ namespace Bomber
                             damageColorIndex = DamageColorIndex.Void,
                             damageType = DamageType.AOE,
                             inflictor = this.owner,
-                           position = arr[i].healthComponent.body.corePosition,
+                           position = hurtBoxes[i].healthComponent.body.corePosition,
                             procCoefficient = 0f
                         };
-                        arr[i].healthComponent.TakeDamage(damageInfo);
+                        hurtBoxes[i].healthComponent.TakeDamage(damageInfo);
                     }
                 }
             }

@@ -18,34 +18,34 @@ namespace Bomber
             this.animator = base.GetModelAnimator();
             // Attack speed shortens the state. At 2.0 attack speed it lasts 0.1 / 2 = 0.05 s.
             this.duration = this.baseDuration / this.attackSpeedStat;
-            ChildLocator component = this.animator.GetComponent<ChildLocator>();
+            ChildLocator childLocator = this.animator.GetComponent<ChildLocator>();
 
             Inventory inventory = base.characterBody.inventory;
-            StickyBombController component2 = base.gameObject.GetComponent<StickyBombController>();
+            StickyBombController bombController = base.gameObject.GetComponent<StickyBombController>();
 
-            if (inventory && component2)
+            if (inventory && bombController)
             {
                 // With no bombs out, nothing happens and the state only waits out its duration.
-                if (component2.BombCount() > 0f)
+                if (bombController.BombCount() > 0f)
                 {
                    // Each stack of this item adds 10% damage. For example, 3 stacks give a 1.3
                    // multiplier.
                    int Stocks = inventory.GetItemCount(RoR2Content.Items.SecondarySkillMagazine);
                      if (Stocks > 0)
                     {
-                        component2.DetonateIncreasedDamage(1f + 0.1f * Stocks, base.characterBody.level);
-                        Transform _muzzleCenter = component.FindChild("jetMuzzleC");
-                        Transform _muzzleRight = component.FindChild("jetMuzzleR");
-                        Transform _muzzleLeft = component.FindChild("jetMuzzleL");
+                        bombController.DetonateIncreasedDamage(1f + 0.1f * Stocks, base.characterBody.level);
+                        Transform _muzzleCenter = childLocator.FindChild("jetMuzzleC");
+                        Transform _muzzleRight = childLocator.FindChild("jetMuzzleR");
+                        Transform _muzzleLeft = childLocator.FindChild("jetMuzzleL");
                         SpawnEffect(_muzzleCenter, _muzzleRight, _muzzleLeft);
                     }
                     else
                     {
                         AkSoundEngine.PostEvent(Sounds.Detonate, this.characterBody.gameObject);
-                        component2.Detonate(base.characterBody.level);
-                        Transform _muzzleCenter = component.FindChild("jetMuzzleC");
-                        Transform _muzzleRight = component.FindChild("jetMuzzleR");
-                        Transform _muzzleLeft = component.FindChild("jetMuzzleL");
+                        bombController.Detonate(base.characterBody.level);
+                        Transform _muzzleCenter = childLocator.FindChild("jetMuzzleC");
+                        Transform _muzzleRight = childLocator.FindChild("jetMuzzleR");
+                        Transform _muzzleLeft = childLocator.FindChild("jetMuzzleL");
                         SpawnEffect(_muzzleCenter, _muzzleRight, _muzzleLeft);
                     }
                 }

@@ -200,10 +200,10 @@ namespace Bomber
             {
                 if (self.body.isFlying)
                 {
-                    int num = UnityEngine.Random.Range(0, 100);
+                    int roll = UnityEngine.Random.Range(0, 100);
                     // Stun chance grows as health falls: at full health roll ≤1.2 (about 2%), at
                     // 10% health roll ≤12 (13%).
-                    if (num <= 6/ (5*self.combinedHealthFraction))
+                    if (roll <= 6/ (5*self.combinedHealthFraction))
                     {
                         SetStateOnHurt.SetStunOnObject(self.body.gameObject, 0.25f);
                     }
@@ -228,12 +228,12 @@ namespace Bomber
                     {
                         if (self.owner)
                         {
-                            AAController newAABehaviour = self.owner.GetComponent<AAController>();
-                            if (newAABehaviour)
+                            AAController aaController = self.owner.GetComponent<AAController>();
+                            if (aaController)
                             {
                                 // Registers the launched bomb with its owner's controller, which
                                 // gates the next equipment press.
-                                newAABehaviour.bomb = self.gameObject;
+                                aaController.bomb = self.gameObject;
                             }
                         }
                     }

@@ -225,15 +225,14 @@ namespace Bomber
                 }
             }
 
-            // The names cross over here: "bomber" goes into stickybombtempmat and "stickybomb"
-            // goes into bmbtempmat. The sticky bomb material is built from bmbtempmat, and the
-            // flash bomb and poppy base material from "bomber". Both bundle materials get the
+            // The sticky bomb material is built from stickybombtempmat, and the flash bomb and
+            // poppy base material from "bomber". Both bundle materials get the
             // game's HGStandard shader so they render like native assets.
-            var stickybombtempmat = Assets.MainAssetBundle.LoadAsset<Material>("bomber");
-            var bmbtempmat = Assets.MainAssetBundle.LoadAsset<Material>("stickybomb");
+            var bombertempmat = Assets.MainAssetBundle.LoadAsset<Material>("bomber");
+            var stickybombtempmat = Assets.MainAssetBundle.LoadAsset<Material>("stickybomb");
             var ShaderSwap = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("RoR2/Base/Shaders/HGStandard.shader").WaitForCompletion();
+            bombertempmat.shader = ShaderSwap;
             stickybombtempmat.shader = ShaderSwap;
-            bmbtempmat.shader = ShaderSwap;
 
             // Reserved once per load. Each holder component below tags its projectile's hits so
             // damage hooks can tell the three bombs apart.
@@ -272,10 +271,10 @@ namespace Bomber
             UnityEngine.Object.Destroy(stickybombGhostPrefab.transform.Find("mdlCommandoGrenade").gameObject);
             
             var stickybombmat = Utils.InstantiateMaterial(Color.white,
-            bmbtempmat.GetTexture("_MainTex"),
+            stickybombtempmat.GetTexture("_MainTex"),
             new Color(0f, 2f, 0.9960784f),
             1f,
-            bmbtempmat.GetTexture("_EmissionMap"),
+            stickybombtempmat.GetTexture("_EmissionMap"),
             1f,
             null
             );
@@ -330,8 +329,8 @@ namespace Bomber
 
             var stickyprojcontroll = stickybombPrefab.GetComponent<RoR2.Projectile.ProjectileController>();
 
-            var stcky = stickybombPrefab.AddComponent<ProjectileStickOnImpact>();
-            var stky = stickybombPrefab.AddComponent<RoR2.Projectile.ProjectileExplosion>();
+            var stickOnImpact = stickybombPrefab.AddComponent<ProjectileStickOnImpact>();
+            var stickyExplosion = stickybombPrefab.AddComponent<RoR2.Projectile.ProjectileExplosion>();
             var simpdesfwd = stickybombPrefab.GetComponent<RoR2.Projectile.ProjectileSimple>();
 
             // The stock deploy and impact explosion are removed. Detonation then comes only from
@@ -345,15 +344,15 @@ namespace Bomber
             // local copy that could stick somewhere else.
             stickyprojcontroll.allowPrediction = false;
             // The sticky bomb sticks to both characters and world geometry.
-            stcky.ignoreCharacters = false;
-            stcky.ignoreWorld = false;
-            stcky.stickSoundString = "Play_engi_M2_land";
+            stickOnImpact.ignoreCharacters = false;
+            stickOnImpact.ignoreWorld = false;
+            stickOnImpact.stickSoundString = "Play_engi_M2_land";
 
             
-            stky.blastRadius = 10f;
-            stky.falloffModel = RoR2.BlastAttack.FalloffModel.SweetSpot;
-            stky.blastDamageCoefficient = 1;
-            stky.explosionEffect = stickybombexplosion;
+            stickyExplosion.blastRadius = 10f;
+            stickyExplosion.falloffModel = RoR2.BlastAttack.FalloffModel.SweetSpot;
+            stickyExplosion.blastDamageCoefficient = 1;
+            stickyExplosion.explosionEffect = stickybombexplosion;
 
             // The lifetime is effectively unlimited, so the bomb stays until it is detonated; it
             // does not time out.
@@ -455,9 +454,9 @@ namespace Bomber
             
             var flprojcontroll = flashbombPrefab.GetComponent<RoR2.Projectile.ProjectileController>();
 
-            var flashbome = flashbombPrefab.GetComponent<RoR2.Projectile.ProjectileDamage>();
+            var flashDamage = flashbombPrefab.GetComponent<RoR2.Projectile.ProjectileDamage>();
 
-            var flashboome = flashbombPrefab.GetComponent<RoR2.Projectile.ProjectileImpactExplosion>();
+            var flashExplosion = flashbombPrefab.GetComponent<RoR2.Projectile.ProjectileImpactExplosion>();
 
             var flashModDamType = flashbombPrefab.AddComponent<DamageAPI.ModdedDamageTypeHolderComponent>();
 
@@ -465,23 +464,23 @@ namespace Bomber
 
             flprojcontroll.ghostPrefab = flashbombGhostPrefab;
 
-            flashboome.blastDamageCoefficient = 1;
+            flashExplosion.blastDamageCoefficient = 1;
             // The flash bomb detonates on world contact but passes through enemies. It blows up 2
             // seconds after impact, or 5.2 seconds after launch if it never hits.
-            flashboome.destroyOnWorld = true;
-            flashboome.destroyOnEnemy = false;
-            flashboome.lifetime = 5.2f;
-            flashboome.timerAfterImpact = true;
-            flashboome.lifetimeAfterImpact = 2f;
+            flashExplosion.destroyOnWorld = true;
+            flashExplosion.destroyOnEnemy = false;
+            flashExplosion.lifetime = 5.2f;
+            flashExplosion.timerAfterImpact = true;
+            flashExplosion.lifetimeAfterImpact = 2f;
 
-            flashboome.blastRadius = 25f;
+            flashExplosion.blastRadius = 25f;
             // applyScale is turned off so the fixed 100 scale is used instead of one taken from
             // the blast radius. The impact effect is cloned and registered first, so the base
             // airstrike's own effect stays as it is.
-            flashboome.impactEffect = PrefabAPI.InstantiateClone(flashboome.impactEffect, "BomberFlashbombImpactEffect", false);
-            ContentAddition.AddEffect(flashboome.impactEffect);
-            flashboome.impactEffect.GetComponent<EffectComponent>().applyScale = false;
-            flashboome.impactEffect.transform.localScale = new Vector3(100, 100, 100);
+            flashExplosion.impactEffect = PrefabAPI.InstantiateClone(flashExplosion.impactEffect, "BomberFlashbombImpactEffect", false);
+            ContentAddition.AddEffect(flashExplosion.impactEffect);
+            flashExplosion.impactEffect.GetComponent<EffectComponent>().applyScale = false;
+            flashExplosion.impactEffect.transform.localScale = new Vector3(100, 100, 100);
 
             flashModDamType.Add(flashBombHit);
             #endregion
@@ -528,8 +527,8 @@ namespace Bomber
             AAradiusIndicator.transform.SetParent(aag0model.transform);
             AAGhostPrefab0.transform.SetParent(AAGhostPrefab.transform);
 
-            var aationstand = UnityEngine.Object.Instantiate<GameObject>(Assets.MainAssetBundle.LoadAsset<GameObject>("AAmodel"), aag0model.transform);
-            aationstand.GetComponent<Renderer>().material = Utils.InstantiateMaterial(Color.white,
+            var aaModel = UnityEngine.Object.Instantiate<GameObject>(Assets.MainAssetBundle.LoadAsset<GameObject>("AAmodel"), aag0model.transform);
+            aaModel.GetComponent<Renderer>().material = Utils.InstantiateMaterial(Color.white,
                                                                                               Assets.MainAssetBundle.LoadAsset<Material>("AAMat").GetTexture("_MainTex"),
                                                                                               Color.yellow,
                                                                                               5f,
@@ -546,22 +545,22 @@ namespace Bomber
             var projcontroll = AAPrefab.GetComponent<RoR2.Projectile.ProjectileController>();
             projcontroll.ghostPrefab = AAGhostPrefab;
 
-            var pdd = AAPrefab.GetComponent<RoR2.Projectile.ProjectileDamage>();
+            var aaDamage = AAPrefab.GetComponent<RoR2.Projectile.ProjectileDamage>();
 
-            var pdir = AAPrefab.GetComponent<RoR2.Projectile.ProjectileImpactExplosion>();
+            var aaExplosion = AAPrefab.GetComponent<RoR2.Projectile.ProjectileImpactExplosion>();
 
             UnityEngine.Object.Destroy(AAPrefab.GetComponent<ProjectileDeployToOwner>());
-            pdir.blastDamageCoefficient = 1f;
+            aaExplosion.blastDamageCoefficient = 1f;
             // The beacon lies on the world with timers of 1e13 seconds, so it never detonates on
             // its own timer, and the stock impact effect is cleared.
-            pdir.destroyOnWorld = true;
-            pdir.destroyOnEnemy = false;
-            pdir.lifetime = 1e13f;
-            pdir.timerAfterImpact = true;
-            pdir.lifetimeAfterImpact = 1e13f;
+            aaExplosion.destroyOnWorld = true;
+            aaExplosion.destroyOnEnemy = false;
+            aaExplosion.lifetime = 1e13f;
+            aaExplosion.timerAfterImpact = true;
+            aaExplosion.lifetimeAfterImpact = 1e13f;
 
-            pdir.blastRadius = 15f;
-            pdir.impactEffect = null;
+            aaExplosion.blastRadius = 15f;
+            aaExplosion.impactEffect = null;
 
             // The indicator is a copy of the flash bomb sphere. Its scale curve and collider are
             // taken out so it stays at a fixed 10 units, and it gets the outer airstrike material.
@@ -640,30 +639,30 @@ namespace Bomber
 
             // The sphere is flattened on Z, so under the 20x ghost scale it reads as a disc
             // indicator.
-            GameObject AAPCPAradiusIndicator = PrefabAPI.InstantiateClone(flashbombRadiusIndicator, "BomberPoppyBombSphere1Prefab", true);
-            AAPCPAradiusIndicator.AddComponent<NetworkIdentity>();
-            AAPCPAradiusIndicator.transform.SetParent(pbPrefabModel.transform);
-            AAPCPAradiusIndicator.transform.localPosition = Vector3.zero;
+            GameObject poppyRadiusIndicator = PrefabAPI.InstantiateClone(flashbombRadiusIndicator, "BomberPoppyBombSphere1Prefab", true);
+            poppyRadiusIndicator.AddComponent<NetworkIdentity>();
+            poppyRadiusIndicator.transform.SetParent(pbPrefabModel.transform);
+            poppyRadiusIndicator.transform.localPosition = Vector3.zero;
 
-            AAPCPAradiusIndicator.transform.localScale = new Vector3(0.25f, 0.25f, 0.15f);
+            poppyRadiusIndicator.transform.localScale = new Vector3(0.25f, 0.25f, 0.15f);
 
-            AAPCPAradiusIndicator.GetComponent<MeshRenderer>().material = LegacyResourcesAPI.Load<GameObject>("prefabs/projectileghosts/CaptainAirstrikeAltGhost").transform.Find("Expander").Find("Sphere, Inner Expanding").gameObject.GetComponent<MeshRenderer>().material;
+            poppyRadiusIndicator.GetComponent<MeshRenderer>().material = LegacyResourcesAPI.Load<GameObject>("prefabs/projectileghosts/CaptainAirstrikeAltGhost").transform.Find("Expander").Find("Sphere, Inner Expanding").gameObject.GetComponent<MeshRenderer>().material;
 
-            UnityEngine.Object.Destroy(AAPCPAradiusIndicator.GetComponent<ObjectScaleCurve>());
-            UnityEngine.Object.Destroy(AAPCPAradiusIndicator.GetComponent<SphereCollider>());
+            UnityEngine.Object.Destroy(poppyRadiusIndicator.GetComponent<ObjectScaleCurve>());
+            UnityEngine.Object.Destroy(poppyRadiusIndicator.GetComponent<SphereCollider>());
 
 
-            GameObject AAPCPAradiusIndicator2 = PrefabAPI.InstantiateClone(flashbombRadiusIndicator, "BomberPoppyBombSphere2Prefab", true);
-            AAPCPAradiusIndicator2.AddComponent<NetworkIdentity>();
-            AAPCPAradiusIndicator2.transform.SetParent(pbPrefabModel.transform);
-            AAPCPAradiusIndicator2.transform.localPosition = Vector3.zero;
+            GameObject poppyRadiusIndicator2 = PrefabAPI.InstantiateClone(flashbombRadiusIndicator, "BomberPoppyBombSphere2Prefab", true);
+            poppyRadiusIndicator2.AddComponent<NetworkIdentity>();
+            poppyRadiusIndicator2.transform.SetParent(pbPrefabModel.transform);
+            poppyRadiusIndicator2.transform.localPosition = Vector3.zero;
 
-            AAPCPAradiusIndicator2.transform.localScale = new Vector3(0.7f, 0.7f, 0.2f);
+            poppyRadiusIndicator2.transform.localScale = new Vector3(0.7f, 0.7f, 0.2f);
 
-            AAPCPAradiusIndicator2.GetComponent<MeshRenderer>().material = LegacyResourcesAPI.Load<GameObject>("prefabs/projectileghosts/CaptainAirstrikeAltGhost").transform.Find("Expander").Find("Sphere, Outer").gameObject.GetComponent<MeshRenderer>().material;
+            poppyRadiusIndicator2.GetComponent<MeshRenderer>().material = LegacyResourcesAPI.Load<GameObject>("prefabs/projectileghosts/CaptainAirstrikeAltGhost").transform.Find("Expander").Find("Sphere, Outer").gameObject.GetComponent<MeshRenderer>().material;
 
-            UnityEngine.Object.Destroy(AAPCPAradiusIndicator2.GetComponent<ObjectScaleCurve>());
-            UnityEngine.Object.Destroy(AAPCPAradiusIndicator2.GetComponent<SphereCollider>());
+            UnityEngine.Object.Destroy(poppyRadiusIndicator2.GetComponent<ObjectScaleCurve>());
+            UnityEngine.Object.Destroy(poppyRadiusIndicator2.GetComponent<SphereCollider>());
             
             #endregion
 

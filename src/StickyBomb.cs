@@ -76,7 +76,7 @@ namespace Bomber
             {
                 RoR2.EffectManager.SimpleMuzzleFlash(this.muzzleflashEffectPrefab, base.gameObject, this.muzzleString, false);
             }
-            Vector3 vector = Vector3.zero;
+            Vector3 handPosition = Vector3.zero;
             // The bomb flies along the aim direction.
             Quaternion rotation = Quaternion.LookRotation(aimray.direction);
             Transform modelTransform = base.GetModelTransform();
@@ -90,11 +90,11 @@ namespace Bomber
                     {
                         if (this.muzzleString == "LHand")
                         {
-                            vector = new Vector3(transform.position.x, transform.position.y + 2.0f, transform.position.z+0.8f);
+                            handPosition = new Vector3(transform.position.x, transform.position.y + 2.0f, transform.position.z+0.8f);
                         }
                         else
                         {
-                            vector = new Vector3(transform.position.x, transform.position.y + 2.0f, transform.position.z-0.8f);
+                            handPosition = new Vector3(transform.position.x, transform.position.y + 2.0f, transform.position.z-0.8f);
                         }
                     }
                 }

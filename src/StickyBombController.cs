@@ -35,10 +35,10 @@ namespace Bomber
             }
         }
         /// <summary>
-        /// num is passed through to each bomb's bonus blast, which scales it by the target's max
-        /// health.
+        /// The level is passed through to each bomb's bonus blast, which scales it by the target's
+        /// max health.
         /// </summary>
-        public void Detonate(float num)
+        public void Detonate(float level)
         {
             for (int i = 0; i < BombList.Count; i++)
             {
@@ -48,24 +48,24 @@ namespace Bomber
                     StickyBombBonusController Bonus = BombList[i].GetComponent<StickyBombBonusController>();
                     if (Bonus)
                     {
-                        Bonus.DetonateBonus(num);
+                        Bonus.DetonateBonus(level);
                     }
                 }
             }
         }
-        public void DetonateIncreasedDamage(float lul, float num)
+        public void DetonateIncreasedDamage(float damageCoefficient, float level)
         {
             for (int i = 0; i < BombList.Count; i++)
             {
                 if (BombList[i] != null)
                 {
                     // The coefficient is set before Detonate so the explosion uses the new value.
-                    BombList[i].GetComponent<ProjectileExplosion>().blastDamageCoefficient = lul;
+                    BombList[i].GetComponent<ProjectileExplosion>().blastDamageCoefficient = damageCoefficient;
                     BombList[i].GetComponent<ProjectileExplosion>().Detonate();
                     StickyBombBonusController Bonus = BombList[i].GetComponent<StickyBombBonusController>();
                     if (Bonus)
                     {
-                        Bonus.DetonateBonus(num);
+                        Bonus.DetonateBonus(level);
                     }
                 }
             }
@@ -76,15 +76,15 @@ namespace Bomber
         /// </summary>
         public float BombCount()
         {
-            int a = 0;
+            int count = 0;
             for (int i = 0; i < this.BombList.Count; i++)
             {
                 if (this.BombList[i] != null)
                 {
-                    a++;
+                    count++;
                 }
             }
-            return a;
+            return count;
         }
     }
 }
