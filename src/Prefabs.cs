@@ -45,8 +45,7 @@ namespace Bomber
         internal static BuffDef poppyBombBuff;
 
         /// <summary>
-        /// Projectiles are built before crosshairs. The two do not depend on each other in the code
-        /// shown here.
+        /// Projectiles are built before crosshairs. The two do not depend on each other.
         /// </summary>
         internal static void CreatePrefabs()
         {
@@ -515,8 +514,8 @@ namespace Bomber
             
             #region bomber aa ghost
             var AAradiusIndicator = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-            // The sphere is named "Sphere" and given ProgressiveScale, probably so a lookup by
-            // that name can scale it at runtime.
+            // The sphere is named "Sphere" so AABehaviour finds it by that name, and
+            // ProgressiveScale grows it while it is active.
             AAradiusIndicator.AddComponent<ProgressiveScale>();
             AAradiusIndicator.name = "Sphere";
             UnityEngine.Object.Destroy(AAradiusIndicator.GetComponent<SphereCollider>());
